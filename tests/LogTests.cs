@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MLOG.Tests
@@ -10,6 +9,7 @@ namespace MLOG.Tests
     // another; each test gets a new folder of its own, since Clear empties the whole folder.
     public class LogTests : IDisposable
     {
+        private const string Stamp = @"\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d; ";
         private readonly string dir = Path.Combine(Path.GetTempPath(), "mlog-" + Guid.NewGuid());
         private readonly string path;
         private readonly Log log;
@@ -42,7 +42,7 @@ namespace MLOG.Tests
             Assert.False(log.HasErrors);
             log.NewLine("second", true);
 
-            Assert.Matches(new Regex(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d; first\r\n\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d; second\r\n$"), File.ReadAllText(path));
+            Assert.Matches($"^{Stamp}first\r\n{Stamp}second\r\n$", File.ReadAllText(path));
             Assert.True(log.HasErrors);
         }
 
@@ -56,7 +56,7 @@ namespace MLOG.Tests
             string[] lines = File.ReadAllLines(path);
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("; kept", lines[0]);
-            Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d; updated$", lines[1]);
+            Assert.Matches($"^{Stamp}updated$", lines[1]);
             Assert.True(log.HasErrors);
         }
 
