@@ -23,7 +23,7 @@ namespace Example
             Console.WriteLine($"HasErrors: {log.HasErrors}");
 
             log.RotateBackup(path);
-            Console.WriteLine("RotateBackup left: " + string.Join(", ", Directory.GetFiles(Path.GetDirectoryName(path))));
+            Console.WriteLine("RotateBackup left: " + string.Join(", ", Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(path)))));
         }
     }
 }

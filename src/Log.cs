@@ -21,8 +21,8 @@ namespace MLOG
             // recent path passed in.
             logPath = logpath.Trim();
 
-            if (!Directory.Exists(Path.GetDirectoryName(logpath)))
-                Directory.CreateDirectory(Path.GetDirectoryName(logpath));
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(logpath))))
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(logpath)));
 
             if (instance == null)
             {
@@ -43,7 +43,7 @@ namespace MLOG
         public void Clear()
         {
             // Removes every file in the log folder, not only the log file itself.
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(logPath)))
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(logPath))))
                 File.Delete(file);
         }
 
@@ -108,7 +108,7 @@ namespace MLOG
         {
             if (File.Exists(fullFileName))
             {
-                var dirName = Path.GetDirectoryName(fullFileName);
+                var dirName = Path.GetDirectoryName(Path.GetFullPath(fullFileName));
                 // The trailing "?" matches exactly one character after the extension, so only
                 // single-character suffixes such as "bak1" to "bak9" are found, in any file of the
                 // folder.

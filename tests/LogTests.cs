@@ -123,6 +123,25 @@ namespace MLOG.Tests
         }
 
         [Fact]
+        public void ABareFileNameUsesTheCurrentFolder()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Log.getInstance("bare.log").NewLine("line");
+                log.RotateBackup("bare.log");
+                Assert.True(File.Exists(Path.Combine(dir, "bare.bak1")));
+                log.Clear();
+                Assert.Empty(Directory.GetFiles(dir));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+        }
+
+        [Fact]
         public void GetInstanceRepointsEarlierReferences()
         {
             string otherPath = Path.Combine(dir, "other", "other.log");
